@@ -81,7 +81,7 @@ namespace galvovia
     public static Bitmap Logo(string icao)
     {
       try{
-        Bitmap img = new Bitmap(logoDir + "\\" + icao + ".png");
+        Bitmap img = new Bitmap(logoDir + Path.DirectorySeparatorChar + icao + ".png");
         return img;
       } catch {
         return null;
@@ -96,13 +96,14 @@ namespace galvovia
     {
       SoundPlayer s = new SoundPlayer();
       switch(type){
-        case 0: s.SoundLocation = soundDir + "\\" + "sign.wav"; break;
-        case 1: s.SoundLocation = soundDir + "\\" + "ok.wav"; break;
-        case 2: s.SoundLocation = soundDir + "\\" + "no.wav"; break;
-        case 3: s.SoundLocation = soundDir + "\\" + "warn.wav"; break;
-        default: s.SoundLocation = soundDir + "\\" + "sign.wav"; break;
+        case 0: s.SoundLocation = soundDir + Path.DirectorySeparatorChar + "sign.wav"; break;
+        case 1: s.SoundLocation = soundDir + Path.DirectorySeparatorChar + "ok.wav"; break;
+        case 2: s.SoundLocation = soundDir + Path.DirectorySeparatorChar + "no.wav"; break;
+        case 3: s.SoundLocation = soundDir + Path.DirectorySeparatorChar + "warn.wav"; break;
+        default: s.SoundLocation = soundDir + Path.DirectorySeparatorChar + "sign.wav"; break;
       }
       try{
+        s.Load();
         s.Play();
       } catch { }
     }

@@ -73,6 +73,8 @@ namespace galvovia
     /// </summary>
     private StringBuilder warn = new StringBuilder("000000000000000000");
     private StringBuilder state = new StringBuilder("000000000000");
+    private enum pos { engines, ground, gear, flaps, pitot, reverse, engtype, apmaster, aphead, apalt, appapp,
+                       stall = 0, speed, timerate, overgear, overflaps, pitch, bank, descend, noseogear, low, slip }
 
     /// <summary>
     /// Builds the "&amp;pirep=" query fragment with pipe-separated fields in a fixed order the

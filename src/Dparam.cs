@@ -11,7 +11,7 @@ namespace galvovia
     public DParam(int d) { delay = d; }
 
     private int delay;
-    private DateTime time;
+    private DateTime time = DateTime.MaxValue;
 
     public void Start()
     {

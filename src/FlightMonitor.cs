@@ -575,7 +575,7 @@ namespace galvovia
 			}
 
 			// too low
-			craft.tooLow = !craft.Limits.lsa && !craft.Limits.heli && !craft.ground && !craft.gear && craft.RadarAltitude < 400 && craft.flaps == 0;
+			craft.tooLow = !craft.Limits.LightSportAircraft && !craft.Limits.heli && !craft.ground && !craft.gear && craft.RadarAltitude < 400 && craft.flaps == 0;
 
 			// overspeed
 			fs.FSUIPC_Get(ref tOverspeed, ref U8);

@@ -26,6 +26,8 @@ namespace galvovia
           user = line.Substring(5).Trim();
         else if(line.StartsWith("pass:"))
           pass = line.Substring(5).Trim();
+        else if(line.StartsWith("url:"))
+          url = line.Substring(4).Trim();
         else if(line.StartsWith("sound: on"))
           sound = true;
         else if(line.StartsWith("warn: on"))
@@ -39,7 +41,7 @@ namespace galvovia
     public void saveCfg()
     {
       string eol = System.Environment.NewLine;
-      string s = "user: " + user + eol + "pass: " + pass + eol;
+      string s = "user: " + user + eol + "pass: " + pass + eol + "url: " + url + eol;
 
       if (sound) s += "sound: on" + eol;
       else s += "sound: off" + eol;
@@ -51,6 +53,7 @@ namespace galvovia
 
     public string user = String.Empty;
     public string pass = String.Empty;
+    public string url = Common.vaSite;
     private static string cfg = Common.vaApp + ".ini";
 
   }

@@ -143,15 +143,15 @@ namespace galvovia {
                         else {
                             if (!IsInside(cur, s)) continue;
                             isDiff = false;
-                            if (!File.Exists(cur + "\\" + s)) isDiff = true;
+                            if (!File.Exists(cur + Path.DirectorySeparatorChar + s)) isDiff = true;
                             else if (cur == "logo")
                                 try {
                                     dreq = (HttpWebRequest)WebRequest.Create(resDir + cur + "/" + s);
                                     dresp = (HttpWebResponse)dreq.GetResponse();
                                     dt = dresp.LastModified;
-                                    if (dt.CompareTo(File.GetLastWriteTimeUtc(cur + "\\" + s)) > 0) isDiff = true;
+                                    if (dt.CompareTo(File.GetLastWriteTimeUtc(cur + Path.DirectorySeparatorChar + s)) > 0) isDiff = true;
                                 } catch { } finally { if (dresp != null) dresp.Close(); }
-                            if (isDiff) try { web.DownloadFile(resDir + cur + "/" + s, cur + "\\" + s); } catch { }
+                            if (isDiff) try { web.DownloadFile(resDir + cur + "/" + s, cur + Path.DirectorySeparatorChar + s); } catch { }
                         }
                 }
                 if (File.Exists(servList)) File.Delete(servList);
@@ -164,8 +164,8 @@ namespace galvovia {
 
         private static bool IsInside(string dir, string name) {
             try {
-                string baseDir = Path.GetFullPath(dir + "\\");
-                string full = Path.GetFullPath(dir + "\\" + name);
+                string baseDir = Path.GetFullPath(dir + Path.DirectorySeparatorChar);
+                string full = Path.GetFullPath(dir + Path.DirectorySeparatorChar + name);
                 return full.Length > baseDir.Length && full.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
             } catch {
                 return false;
