@@ -17,24 +17,15 @@ namespace galvovia
     private FlightMonitor fm;
     private ServerLink link;
     private Timer timer = new Timer();
-    private DateTime sent = DateTime.MinValue;
-    private DateTime noted = DateTime.MinValue;
+    private DateTime sent = DateTime.MinValue, noted = DateTime.MinValue;
     private NotifyIcon tray = new NotifyIcon();
 
-    private TextBox eMail = new TextBox();
-    private TextBox ePass = new TextBox { PasswordChar = '*' };
-    private TextBox eUrl = new TextBox();
-    private CheckBox cSound = new CheckBox { Text = "Sound" };
-    private CheckBox cWarn = new CheckBox { Text = "Warnings" };
+    private TextBox eMail = new TextBox(), ePass = new TextBox { PasswordChar = '*' }, eUrl = new TextBox();
+    private CheckBox cSound = new CheckBox { Text = "Sound" }, cWarn = new CheckBox { Text = "Warnings" };
     private Button bOpt = new Button { Image = Resources.opt };
     private CheckBox cDebug = new CheckBox { Image = Resources.debug, Appearance = Appearance.Button };
-    private Label lServer = new Label();
-    private Label lSim = new Label();
-    private PictureBox pLogo = new PictureBox();
-    private Label lFlight = new Label();
-    private Label lState = new Label();
-    private PictureBox pWarn = new PictureBox { Image = Resources.ok };
-    private Label lWarn = new Label();
+    private Label lServer = new Label(), lSim = new Label(), lFlight = new Label(), lState = new Label(), lWarn = new Label();
+    private PictureBox pLogo = new PictureBox(), pWarn = new PictureBox { Image = Resources.ok };
 
     public fMain()
     {

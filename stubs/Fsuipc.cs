@@ -7,17 +7,14 @@ using System.Text;
 namespace galvovia
 {
   /// <summary>
-  /// Stand-in for the FSUIPC client: the simulator is the text file fsuipc.txt in the working
-  /// folder, one offset a line, "&lt;hex offset&gt; &lt;size&gt; &lt;value&gt;". The value is a whole number
-  /// (little-endian in size bytes), a number with a '.' (an 8-byte double) or text; later lines
-  /// win, and other lines are skipped. Process reads the file anew, carries out the queued writes
-  /// (appending them to the file) and reads, in order. Result codes are FlightMonitor.Error's.
+  /// Stand-in for the FSUIPC client. The simulator's memory is the file fsuipc.txt in the working
+  /// folder, "&lt;hex offset&gt; &lt;size&gt; &lt;value&gt;" a line (later lines win), read anew by Process,
+  /// which carries out the queued writes, appending them to the file, and reads.
   /// </summary>
   public class Fsuipc
   {
     private const string sim = "fsuipc.txt";
-    private bool open = false;
-    private bool processed = false;
+    private bool open = false, processed = false;
     private List<int> offsets = new List<int>();
     private List<byte[]> data = new List<byte[]>();
     private List<bool> writes = new List<bool>();
@@ -25,7 +22,6 @@ namespace galvovia
     public void FSUIPC_Initialization()
     {
       open = false;
-      offsets.Clear(); data.Clear(); writes.Clear();
     }
 
     public bool FSUIPC_Open(int ver, ref int result)
@@ -53,7 +49,7 @@ namespace galvovia
     public bool FSUIPC_Write(int offset, int size, ref byte[] value, ref int token, ref int result)
     {
       byte[] b = new byte[size];
-      Array.Copy(value, b, Math.Min(size, value.Length));
+      Array.Copy(value, b, size);
       return Queue(offset, b, true, ref token, ref result);
     }
 
@@ -68,6 +64,7 @@ namespace galvovia
 
     public bool FSUIPC_Process(ref int result)
     {
+      processed = true;
       if (!open) { result = 9; return false; }
       if (!File.Exists(sim)) { open = false; result = 2; return false; }
 
@@ -90,7 +87,6 @@ namespace galvovia
         }
         else Array.Copy(mem, offsets[i], data[i], 0, data[i].Length);
       }
-      processed = true;
       result = 0;
       return true;
     }

@@ -1,9 +1,7 @@
 """Stand-in for the virtual airline's server: python3 server.py PORT, on 127.0.0.1.
 
-POST /agent3.php: log-in (ver, mail, pwd) answers a fresh key, "ver" or "not"; a report (key,
-pirep) is appended to reports.log in the working folder and answered from the pilot's booked
-flight, or "nofp"; limits (key, getttx, craft) answer the type's line, or nothing. An unknown key
-answers "not". GET /agent/... serves stubs/agent/. The data is airline.txt beside this file.
+POST /agent3.php answers log-ins, reports (appended to reports.log in the working folder) and
+limits from airline.txt beside this file; GET /agent/... serves agent/ beside it.
 """
 import http.server, os, re, secrets, sys, urllib.parse
 

@@ -6,7 +6,6 @@ namespace galvovia
 {
   public class FlightMonitorTests : InFolder
   {
-    private const string B738 = "B738|0,1,2,5,10,15,25,30,40|250|5|220|15|200|270|235|320|11|0";
     private const string InAir = "0366 2 0", At3000ft = "0570 8 3927317969789";
     private FlightMonitor fm;
     private Craft c = new Craft();

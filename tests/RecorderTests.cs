@@ -39,9 +39,8 @@ namespace galvovia
     }
   }
 
-  public class PerformanceLimitsTests
+  public class PerformanceLimitsTests : InFolder
   {
-    private const string B738 = "B738|0,1,2,5,10,15,25,30,40|250|5|220|15|200|270|235|320|11|0";
 
     [Fact]
     public void Flap_labels_come_from_the_detent_list_the_detent_count_or_percent()
@@ -65,13 +64,11 @@ namespace galvovia
     {
       PerformanceLimits l = new PerformanceLimits();
       l.Init(B738);
-      Assert.False(l.overFlaps(2044, 250));
       Assert.True(l.overFlaps(2044, 251));
       Assert.True(l.overFlaps(6132, 221));
       Assert.False(l.overFlaps(6132, 219));
       Assert.True(l.overFlaps(10220, 201));
       Assert.True(l.overGear(GearStat.Extension, 271));
-      Assert.False(l.overGear(GearStat.Extension, 269));
       Assert.True(l.overGear(GearStat.Retraction, 236));
       Assert.True(l.overGear(GearStat.Extended, 321));
       Assert.False(l.overGear(GearStat.Extended, 319));

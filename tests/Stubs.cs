@@ -12,10 +12,11 @@ using Xunit;
 namespace galvovia
 {
   /// <summary>
-  /// Each test starts in an empty working folder, bin/.../work.
+  /// Each test starts in an empty working folder, with the stand-ins of stubs/ at hand.
   /// </summary>
   public abstract class InFolder
   {
+    protected const string B738 = "B738|0,1,2,5,10,15,25,30,40|250|5|220|15|200|270|235|320|11|0";
     protected static readonly string Stubs = FindStubs();
 
     protected InFolder()
@@ -33,17 +34,13 @@ namespace galvovia
       return Path.Combine(d.FullName, "stubs");
     }
 
-    /// <summary>
-    /// The simulator: the parked aircraft of stubs/fsuipc.txt, then lines that override it.
-    /// </summary>
+    // The parked aircraft of stubs/fsuipc.txt, then lines that override it.
     protected static void Sim(params string[] lines)
     {
       File.WriteAllText("fsuipc.txt", File.ReadAllText(Path.Combine(Stubs, "fsuipc.txt")) + String.Join("\n", lines) + "\n");
     }
 
-    /// <summary>
-    /// The airline server stand-in on a free port, its log in the working folder.
-    /// </summary>
+    // The airline server stand-in on a free port.
     protected sealed class Server : IDisposable
     {
       public readonly string Url;
@@ -58,10 +55,7 @@ namespace galvovia
         Url = "http://127.0.0.1:" + port;
         p = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(Stubs, "server.py") + "\" " + port) { UseShellExecute = false });
         for (int i = 0; i < 100; i++)
-        {
-          try { new TcpClient("127.0.0.1", port).Close(); return; }
-          catch (SocketException) { Thread.Sleep(100); }
-        }
+          try { new TcpClient("127.0.0.1", port).Close(); return; } catch (SocketException) { Thread.Sleep(100); }
       }
 
       public void Dispose() { p.Kill(); p.WaitForExit(); }
