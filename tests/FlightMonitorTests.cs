@@ -74,13 +74,16 @@ namespace galvovia
     }
 
     [Fact]
-    public void ShowMsg_writes_the_text_and_its_time()
+    public void ShowMsg_and_a_failure_write_land_in_the_simulator()
     {
       Open();
       fm.ShowMsg("Flaps overspeed", 10, false);
+      c.IndicatedAirspeed = 41;
+      fm.Process(ref c, true, 2);
       string[] sim = File.ReadAllLines("fsuipc.txt");
       Assert.Contains("3380 128 Calvavik FDR: Flaps overspeed", sim);
       Assert.Contains("32FA 4 10", sim);
+      Assert.Contains("0928 4 0", sim);
     }
 
     [Fact]
