@@ -54,11 +54,9 @@ namespace galvovia
       link = new ServerLink(opt.url, opt.user, opt.pass);
       Login();
 
-      lSim.Text = "Simulator: " + fm.msg;
       tray.Text = Common.vaAgent;
-      ShowTray();
+      ShowLinks();
       tray.Visible = true;
-      timer.Interval = fm.IsOpen ? Common.tReadIdle : Common.tReadNo;
       timer.Tick += Tick;
       timer.Start();
       FormClosed += (s, e) => { timer.Stop(); fm.Close(); tray.Visible = false; };
@@ -77,7 +75,7 @@ namespace galvovia
       opt.saveCfg();
       link.Reconnect(opt.url, opt.user, opt.pass);
       Login();
-      ShowTray();
+      ShowLinks();
     }
 
     private void Login()
@@ -104,9 +102,7 @@ namespace galvovia
         if (fm.alarm && opt.warn && w != "") fm.ShowMsg(w, 10, opt.sound, 3);
         if (fm.alarm || DateTime.UtcNow >= sent.AddSeconds(craft.approach ? Common.tSendApp : Common.tSend)) Send();
       }
-      lSim.Text = "Simulator: " + fm.msg;
-      timer.Interval = !fm.IsOpen ? Common.tReadNo : link.InFlight ? Common.tRead : Common.tReadIdle;
-      ShowTray();
+      ShowLinks();
     }
 
     private void Send()
@@ -118,7 +114,11 @@ namespace galvovia
       link.Send(par);
       lServer.Text = "Server: " + link.msg;
       lFlight.Text = link.rtsign + "   " + link.DepartureAirport + " - " + link.dest + "   " + link.craft + " " + link.board + "   " + link.Vacancy + "   " + link.flyid;
-      pLogo.Image = (link.rtsign.Length >= 3) ? Common.Logo(link.rtsign.Substring(0, 3)) : null;
+      if (link.rtsign != (string)pLogo.Tag)
+      {
+        pLogo.Tag = link.rtsign;
+        pLogo.Image = (link.rtsign.Length >= 3) ? Common.Logo(link.rtsign.Substring(0, 3)) : null;
+      }
       if (link.msg != "" && DateTime.UtcNow >= noted.AddSeconds(Common.tNote))
       {
         noted = DateTime.UtcNow;
@@ -144,8 +144,13 @@ namespace galvovia
       return w.Trim();
     }
 
-    private void ShowTray()
+    /// <summary>
+    /// The simulator's message, the timer's pace and the tray icon follow the state of both links.
+    /// </summary>
+    private void ShowLinks()
     {
+      lSim.Text = "Simulator: " + fm.msg;
+      timer.Interval = !fm.IsOpen ? Common.tReadNo : link.InFlight ? Common.tRead : Common.tReadIdle;
       if (!fm.IsOpen) tray.Icon = link.Succeeded ? Resources.vac_xo : Resources.vac_xx;
       else if (!link.Succeeded) tray.Icon = Resources.vac_ox;
       else tray.Icon = link.InFlight ? Resources.vac_ok : Resources.vac_no;
