@@ -239,6 +239,7 @@ namespace galvovia
 			}
 
 			// timerate when PAUSED
+			bool paused = craft.pause;
 			if (craft.pause)
 			{
 				// While paused, the time-rate timer keeps running. Once it trips, the frame is
@@ -256,11 +257,6 @@ namespace galvovia
 				{
 					return true;
 				}
-			}
-			else
-			{
-				craft.timerate = false;
-				alarmTimerate.clear();
 			}
 
 			// altitude
@@ -598,7 +594,7 @@ namespace galvovia
 			fs.FSUIPC_Get(ref tRate, ref S16);
 
 			// Any rate other than 0x0100 counts as time acceleration. It shares alarmTimerate with
-			// the pause logic above.
+			// the pause logic above, so a flag that a long pause set stays through this frame.
 			bool tr = (S16 != 0x0100);
 			if (tr)
 			{
@@ -609,7 +605,7 @@ namespace galvovia
 					craft.timerate = true;
 				}
 			}
-			else
+			else if (!paused)
 			{
 				craft.timerate = false;
 				alarmTimerate.clear();

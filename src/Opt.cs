@@ -1,6 +1,8 @@
 using System;
 using System.Windows.Forms;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace galvovia
 {
@@ -25,7 +27,7 @@ namespace galvovia
         if(line.StartsWith("user:"))
           user = line.Substring(5).Trim();
         else if(line.StartsWith("pass:"))
-          pass = line.Substring(5).Trim();
+          pass = Unprotect(line.Substring(5).Trim());
         else if(line.StartsWith("url:"))
           url = line.Substring(4).Trim();
         else if(line.StartsWith("sound: on"))
@@ -36,12 +38,13 @@ namespace galvovia
     }
 
     /// <summary>
-    /// Overwrites the whole file. Values are written in the same format that readCfg parses.
+    /// Overwrites the whole file. Values are written in the same format that readCfg parses, the
+    /// password encrypted for the current user.
     /// </summary>
     public void saveCfg()
     {
       string eol = System.Environment.NewLine;
-      string s = "user: " + user + eol + "pass: " + pass + eol + "url: " + url + eol;
+      string s = "user: " + user + eol + "pass: " + Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(pass), null, DataProtectionScope.CurrentUser)) + eol + "url: " + url + eol;
 
       if (sound) s += "sound: on" + eol;
       else s += "sound: off" + eol;
@@ -49,6 +52,13 @@ namespace galvovia
       else s += "warn: off" + eol;
 
       File.WriteAllText(cfg, s);
+    }
+
+    // A password that doesn't decrypt, as a file written by hand holds, is read as it stands.
+    private static string Unprotect(string v)
+    {
+      try { return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(v), null, DataProtectionScope.CurrentUser)); }
+      catch { return v; }
     }
 
     public string user = String.Empty;

@@ -45,9 +45,9 @@ namespace galvovia {
             Succeeded = false;
             string par = string.Empty;
             try {
-                par = "ver=" + Common.VersionString + "&mail=" + user;
+                par = "ver=" + Common.VersionString + "&mail=" + Uri.EscapeDataString(user);
                 web.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
-                byte[] response = web.UploadData(php, "POST", Encoding.ASCII.GetBytes(par + "&pwd=" + pass));
+                byte[] response = web.UploadData(php, "POST", Encoding.ASCII.GetBytes(par + "&pwd=" + Uri.EscapeDataString(pass)));
                 msg = Encoding.ASCII.GetString(response);
                 if (msg == "ver") msg = "Incompatible Calvavik FDR version";
                 else if (msg == "not") msg = "No authorization";
@@ -120,7 +120,7 @@ namespace galvovia {
             if (!Succeeded && !Connect()) return;
             string servList = "list.txt";
             string cur="";
-            string newApp = Common.vaApp;
+            string newApp = Common.vaApp + ".exe";
             HttpWebRequest dreq = null;
             HttpWebResponse dresp = null;
             DateTime dt;
@@ -128,12 +128,12 @@ namespace galvovia {
             try {
                 web.DownloadFile(resDir + servList, servList); //take all resources list from server
                 string[] vrs = File.ReadAllLines(servList, Encoding.UTF8); //read resources list
-                foreach (string s in vrs) {
-                    s.Trim();
+                foreach (string line in vrs) {
+                    string s = line.Trim();
                     if (s != "")
                         if (s.StartsWith("name=")) { if (IsPlainName(s.Substring(5))) newApp = s.Substring(5); } //new application name - another sign of significant update
                         else if (s.StartsWith("ver=")) {
-                            string v = s.Substring(4); v.Trim(); string[] sv = v.Split('.');
+                            string v = s.Substring(4).Trim(); string[] sv = v.Split('.');
                             int major = Convert.ToInt32(sv[0]), minor = Convert.ToInt32(sv[1]), build = Convert.ToInt32(sv[2]);
                             if (major > Common.AssemblyVersion.Major || major == Common.AssemblyVersion.Major && (minor > Common.AssemblyVersion.Minor ||
                                 minor == Common.AssemblyVersion.Minor && build > Common.AssemblyVersion.Build)) updApp(v,newApp);
@@ -148,7 +148,7 @@ namespace galvovia {
                                 try {
                                     dreq = (HttpWebRequest)WebRequest.Create(resDir + cur + "/" + s);
                                     dresp = (HttpWebResponse)dreq.GetResponse();
-                                    dt = dresp.LastModified;
+                                    dt = dresp.LastModified.ToUniversalTime();
                                     if (dt.CompareTo(File.GetLastWriteTimeUtc(cur + Path.DirectorySeparatorChar + s)) > 0) isDiff = true;
                                 } catch { } finally { if (dresp != null) dresp.Close(); }
                             if (isDiff) try { web.DownloadFile(resDir + cur + "/" + s, cur + Path.DirectorySeparatorChar + s); } catch { }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -71,6 +72,20 @@ namespace galvovia
       Assert.True(fm.Process(ref c, true, 0));
       Assert.True(c.pause);
       Assert.Equal(0, c.Altitude);
+    }
+
+    [Fact]
+    public void Time_acceleration_and_a_long_pause_set_timerate()
+    {
+      Open("0C1A 2 512");
+      typeof(FlightMonitor).GetField("alarmTimerate", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(fm, new DParam(1));
+      fm.Process(ref c, true, 0);
+      Thread.Sleep(1100);
+      fm.Process(ref c, true, 0);
+      Assert.True(c.timerate);
+      Sim("0264 2 1");
+      fm.Process(ref c, true, 0);
+      Assert.True(c.timerate);
     }
 
     [Fact]

@@ -13,6 +13,7 @@ namespace galvovia
       using (Server s = new Server())
       {
         Assert.True(new ServerLink(s.Url, Pilot, "secret").Succeeded);
+        Assert.True(new ServerLink(s.Url, "cadet@calvavik.example", "s&c+r%t").Succeeded);
         ServerLink link = new ServerLink(s.Url, Pilot, "wrong");
         Assert.False(link.Succeeded);
         Assert.Equal("No authorization", link.msg);
@@ -64,6 +65,7 @@ namespace galvovia
     {
       Opt o = new Opt { user = Pilot, pass = "secret", url = "http://127.0.0.1:8099", sound = true, warn = true };
       o.saveCfg();
+      Assert.DoesNotContain("secret", File.ReadAllText("calvavik.ini"));
       Opt r = new Opt();
       r.readCfg();
       Assert.Equal(new object[] { Pilot, "secret", "http://127.0.0.1:8099", true, true }, new object[] { r.user, r.pass, r.url, r.sound, r.warn });
