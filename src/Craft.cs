@@ -10,7 +10,7 @@ namespace galvovia
   /// </summary>
   public class Craft
   {
-    public int  FormatVersion; // version
+    public int  SimVersion; // simulator version
     public bool AutoTakeoff;   // auto Takeoff flap/gear
     public bool approach;   // auto Takeoff/landing
     public int  engine;     // 0 -no, 1-1st, 2-2st
@@ -47,12 +47,12 @@ namespace galvovia
     public int head;        // vector degree
     public int VerticalSpeed; // vertical speed, feets per minute
     public int ZeroFuelWeight; // zero-fuel weight
-    public int FuelWeight;  // fuel weight
-    public int fuel;        // fuel percent
+    public int GrossWeight; // gross weight
+    public int fuel;        // fuel weight
     public int pitch;       // pitch, grad
     public int bank;        // bank, grad
     public int Mixture;     // throotle 1 position, percent
-    public int FeetPerMinute; // engine 1 fuel flow, kg per hours
+    public int Power;       // engine 1 power: prop lever, N1 or thrust lever, percent
     public int touch;       // touchdown VS, fpm
     public int maxtouch;    // touchdown VS max, fpm
     public double GForce;   // touchdown G force
@@ -124,7 +124,7 @@ namespace galvovia
       if(tooLow) warn[(int)pos.low] = '1';
       if(slip) warn[(int)pos.slip] = '1';
 
-      sSend += FormatVersion + "|";         // client version
+      sSend += SimVersion + "|";            // simulator version
       sSend += dt + "|";                    // UTC time
       // Coordinates use invariant-style formatting with 1 to 4 decimals, e.g. 55.75 gives "55.75".
       sSend += lat.ToString("0.0###", Common.culture) + "|";                   // latitude
@@ -138,14 +138,14 @@ namespace galvovia
       sSend += touch.ToString() + "|";                  // touchdown vs, fpm
       sSend += GForce.ToString("0.00", Common.culture) + "|";                  // G-factor
       sSend += ZeroFuelWeight.ToString() + "|";         // ZFW
-      sSend += FuelWeight.ToString() + "|";             // current fuel
-      sSend += fuel.ToString() + "|";                   // fule in perecent
+      sSend += GrossWeight.ToString() + "|";            // gross weight
+      sSend += fuel.ToString() + "|";                   // fuel weight
       sSend += pay.ToString() + "|";                    // payload weight kg
       sSend += Flaps + "|";                 // flap position
       sSend += pitch.ToString() + "|";                  // pitch
       sSend += bank.ToString() + "|";                   // bank
       sSend += weather + "|";                           // weather
-      sSend += FeetPerMinute.ToString() + "|";          // fuel flow
+      sSend += Power.ToString() + "|";                  // engine power %
       sSend += Mixture.ToString() + "|";                // throttle %
       sSend += state + "|";                             // states
       sSend += warn + "|";                              // warnings

@@ -209,18 +209,18 @@ namespace galvovia
 			double g = 0;
 
 			fs.FSUIPC_Get(ref tVerUI, ref S16);
-			// A UI version value of 0x5000 takes precedence over the FS version and selects format
+			// A UI version value of 0x5000 takes precedence over the FS version and selects version
 			// 10. Values of 9 and above collapse to 9, and anything unknown becomes 0.
 			if (S16 == 0x5000)
 			{
-				craft.FormatVersion = 10;
+				craft.SimVersion = 10;
 			}
 			else
 			{
 				fs.FSUIPC_Get(ref tVer, ref S16);
-				if (S16 == 7 || S16 == 8) { craft.FormatVersion = S16; }
-				else if (S16 >= 9) { craft.FormatVersion = 9; }
-				else { craft.FormatVersion = 0; }
+				if (S16 == 7 || S16 == 8) { craft.SimVersion = S16; }
+				else if (S16 >= 9) { craft.SimVersion = 9; }
+				else { craft.SimVersion = 0; }
 			}
 
 			fs.FSUIPC_Get(ref tLat, ref S64);
@@ -318,11 +318,11 @@ namespace galvovia
 			tch = (int)Math.Abs(S32 * kVS);
 
 			//G
-			if (craft.FormatVersion == 10)
+			if (craft.SimVersion == 10)
 			{
 				fs.FSUIPC_Get(ref tG, ref S16);
-				// 624 raw units equal 1 g, so 1248 gives 2.0. Format 10 reads a different source
-				// than the other formats.
+				// 624 raw units equal 1 g, so 1248 gives 2.0. Version 10 reads a different source
+				// than the other versions.
 				g = S16 / 624.0;
 			}
 			else
@@ -338,13 +338,13 @@ namespace galvovia
 
 			// full weight 
 			fs.FSUIPC_Get(ref tFW, 8, ref FLT64);
-			craft.FuelWeight = (int)BitConverter.ToDouble(FLT64, 0);
+			craft.GrossWeight = (int)BitConverter.ToDouble(FLT64, 0);
 
-			if (craft.FormatVersion == 7)
+			if (craft.SimVersion == 7)
 			{
-				// Format 7 derives fuel as the difference between the two weights instead of
+				// Version 7 derives fuel as the difference between the two weights instead of
 				// reading it directly.
-				craft.fuel = craft.FuelWeight - craft.ZeroFuelWeight;
+				craft.fuel = craft.GrossWeight - craft.ZeroFuelWeight;
 			}
 			else
 			{
@@ -353,7 +353,7 @@ namespace galvovia
 			}
 
 			// flaps
-			if (craft.FormatVersion == 9 && (craft.Limits.icao == "MD82" || craft.Limits.icao == "MD83"))
+			if (craft.SimVersion == 9 && (craft.Limits.icao == "MD82" || craft.Limits.icao == "MD83"))
 			{
 				fs.FSUIPC_Get(ref tFlaps, ref S32);
 				a = S32;
@@ -459,7 +459,7 @@ namespace galvovia
 			if (payOk)
 			{
 				long pay = 0;
-				if (craft.FormatVersion == 10)
+				if (craft.SimVersion == 10)
 				{
 					fs.FSUIPC_Get(ref tPayload, 8, ref FLT64);
 					d = BitConverter.ToDouble(FLT64, 0);
@@ -505,10 +505,10 @@ namespace galvovia
 			}
 
 			// gears
-			if (craft.FormatVersion == 10 && craft.Limits.icao == "T154")
+			if (craft.SimVersion == 10 && craft.Limits.icao == "T154")
 			{
 				fs.FSUIPC_Get(ref tGearN, ref S32);
-				// For this type in format 10, gear state is taken from the nose gear position,
+				// For this type in version 10, gear state is taken from the nose gear position,
 				// bypassing the gear alarms.
 				craft.gear = S32 > 1000;
 			}
@@ -716,7 +716,7 @@ namespace galvovia
 				craft.Mixture = (int)(d * 100);
 				fs.FSUIPC_Get(ref tProp1, 8, ref FLT64);
 				d = BitConverter.ToDouble(FLT64, 0);
-				craft.FeetPerMinute = (int)(d * 100);
+				craft.Power = (int)(d * 100);
 			}
 			else
 			{
@@ -725,16 +725,16 @@ namespace galvovia
 				{
 					fs.FSUIPC_Get(ref tN1Eng1, 8, ref FLT64);
 					d = BitConverter.ToDouble(FLT64, 0);
-					craft.FeetPerMinute = (int)d;
+					craft.Power = (int)d;
 				}
 				else
 				{
-					craft.FeetPerMinute = b;
+					craft.Power = b;
 				}
 			}
 			// The engine value is clamped to the range 0..100.
-			if (craft.FeetPerMinute < 0) craft.FeetPerMinute = 0;
-			else if (craft.FeetPerMinute > 100) craft.FeetPerMinute = 100;
+			if (craft.Power < 0) craft.Power = 0;
+			else if (craft.Power > 100) craft.Power = 100;
 
 			// slip/skid
 			fs.FSUIPC_Get(ref tSlip, ref U8);

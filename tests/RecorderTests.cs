@@ -8,9 +8,9 @@ namespace galvovia
     [Fact]
     public void stSend_puts_fields_in_order_and_each_flag_in_its_slot()
     {
-      Craft c = new Craft { FormatVersion = 9, lat = 63.985, lng = -22.6056, Altitude = 3000, elev = 171, IndicatedAirspeed = 180,
-        GroundSpeed = 200, head = 204, VerticalSpeed = -700, touch = 120, GForce = 1.25, ZeroFuelWeight = 120000, FuelWeight = 130000,
-        fuel = 10000, pay = 17000, Flaps = "5", pitch = 3, bank = -2, weather = "0:0:05:270:10.00", FeetPerMinute = 80, Mixture = 70,
+      Craft c = new Craft { SimVersion = 9, lat = 63.985, lng = -22.6056, Altitude = 3000, elev = 171, IndicatedAirspeed = 180,
+        GroundSpeed = 200, head = 204, VerticalSpeed = -700, touch = 120, GForce = 1.25, ZeroFuelWeight = 120000, GrossWeight = 130000,
+        fuel = 10000, pay = 17000, Flaps = "5", pitch = 3, bank = -2, weather = "0:0:05:270:10.00", Power = 80, Mixture = 70,
         engine = 3, engType = '1', ground = false, gear = false, pitot = true, apMaster = true, apAppHold = true,
         stall = true, overFlaps = true, slip = true, crash = true };
       string s = c.stSend();
