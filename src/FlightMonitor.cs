@@ -67,16 +67,16 @@ namespace galvovia
 		private Int64 S64 = -1;
 		private byte[] FLT64 = new byte[8];
 
-		private DParam alarmFlaps = new DParam(5);
-		private DParam alarmGear = new DParam(5);
-		private DParam alarmGearUp = new DParam(2);
-		private DParam alarmGearDown = new DParam(2);
-		private DParam alarmSpeed = new DParam(5);
-		private DParam alarmBank = new DParam(3);
-		private DParam alarmTimerate = new DParam(300);
-		private DParam alarmDescend = new DParam(3);
-		private DParam alarmSlip = new DParam(3);
-		private DParam alarmSpoiler = new DParam(2);
+		private DParam alarmFlaps = new DParam(Common.delSpeed);
+		private DParam alarmGear = new DParam(Common.delSpeed);
+		private DParam alarmGearUp = new DParam(Common.delGear);
+		private DParam alarmGearDown = new DParam(Common.delGear);
+		private DParam alarmSpeed = new DParam(Common.delSpeed);
+		private DParam alarmBank = new DParam(Common.delBank);
+		private DParam alarmTimerate = new DParam(Common.delTimerate);
+		private DParam alarmDescend = new DParam(Common.delDescend);
+		private DParam alarmSlip = new DParam(Common.delSlip);
+		private DParam alarmSpoiler = new DParam(Common.delSpoiler);
 
 
 		public FlightMonitor()
@@ -85,7 +85,7 @@ namespace galvovia
 			fs.FSUIPC_Initialization();
 			Open();
 
-			// payload 5120..+61*48
+			// payload 0x1400..+nPay*48
 			for (int i = 0; i < nPay; i++)
 			{
 				// Each payload station occupies 48 bytes starting at 0x1400, so station i is at
@@ -228,7 +228,6 @@ namespace galvovia
 			fs.FSUIPC_Get(ref tLng, ref S64);
 			craft.lng = S64 * kLng;
 
-			craft.pause = false;
 			fs.FSUIPC_Get(ref tPause, ref S16);
 			craft.pause = (S16 != 0);
 			// A position of exactly 0,0 is treated as paused, so a frame with no valid position
@@ -278,7 +277,7 @@ namespace galvovia
 			fs.FSUIPC_Get(ref tIAS, ref S32);
 			// The raw speed is in 1/128 units, so 12800 gives 100. Integer division truncates the
 			// result.
-			craft.IndicatedAirspeed = (int)(S32 / 128);
+			craft.IndicatedAirspeed = S32 / 128;
 			fs.FSUIPC_Get(ref tGS, ref S32);
 			craft.GroundSpeed = (int)(S32 * kGS);
 
@@ -295,7 +294,7 @@ namespace galvovia
 			fs.FSUIPC_Get(ref tVS, ref S32);
 			craft.VerticalSpeed = (int)(S32 * kVS);
 			// The descent check runs only below 2000 ft radar altitude, and the alarm fires only
-			// after alarmDescend has run its DParam(3) delay.
+			// after alarmDescend has run its delDescend delay.
 			if (craft.RadarAltitude < 2000 && craft.Limits.overDescend(craft.VerticalSpeed, craft.RadarAltitude))
 			{
 				alarmDescend.Start();
@@ -334,7 +333,7 @@ namespace galvovia
 			// weight
 			fs.FSUIPC_Get(ref tZFW, ref S32);
 			// The raw weight carries 8 fractional bits, so 256000 gives 1000.
-			craft.ZeroFuelWeight = (int)(S32 / 256);
+			craft.ZeroFuelWeight = S32 / 256;
 
 			// full weight 
 			fs.FSUIPC_Get(ref tFW, 8, ref FLT64);
@@ -370,18 +369,17 @@ namespace galvovia
 					a = S32;
 				}
 			}
-			if (a < 1 * 1000) a = 0;
+			if (a < 1000) a = 0;
 
 			// An alarm is raised only when the position label changes, not on every raw change
 			// within the same detent.
 			if (craft.flaps != a)
 			{
 				craft.flaps = a;
-				// This local variable shadows the fs field within this block.
-				string fs = craft.Limits.posFlaps(a);
-				if (fs != craft.Flaps)
+				string label = craft.Limits.posFlaps(a);
+				if (label != craft.Flaps)
 				{
-					craft.Flaps = fs;
+					craft.Flaps = label;
 					alarm = true;
 				}
 			}
@@ -484,7 +482,7 @@ namespace galvovia
 
 			// spoilers
 			fs.FSUIPC_Get(ref tSpoilerLever, ref S32);
-			// Spoilers count as deployed only above 8000, after a DParam(2) delay. Retraction
+			// Spoilers count as deployed only above 8000, after the delSpoiler delay. Retraction
 			// clears the flag immediately.
 			if (S32 > 8000)
 			{
@@ -829,12 +827,11 @@ namespace galvovia
 		private String Error(long err)
 		{
 			String msg = String.Empty;
-			long l = err;
 
 			// Codes outside 0..16 are shown as the raw number.
-			if (l <= 16 && l >= 0)
+			if (err <= 16 && err >= 0)
 			{
-				switch ((int)l)
+				switch ((int)err)
 				{
 					case  0: msg = "Ok"; break;
 					case  1: msg = "Attempt to Open already opened FSUIPC"; break;
