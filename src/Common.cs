@@ -46,7 +46,7 @@ namespace galvovia
 
     public const int tRead    = 250; // FSUIPC read time ms
     public const int tReadIdle= 1000; // FSUIPC idle read time ms
-    public const int tReadNo  = 10000; // FSUIPC idle read time ms
+    public const int tReadNo  = 10000; // FSUIPC reconnect time ms
     public const int tSend    = 30;  // server send time sec
     public const int tSendApp = 10;  // server send app time sec
     public const int tNote    = 120; // message send time sec
@@ -81,8 +81,7 @@ namespace galvovia
     public static Bitmap Logo(string icao)
     {
       try{
-        Bitmap img = new Bitmap(logoDir + Path.DirectorySeparatorChar + icao + ".png");
-        return img;
+        return new Bitmap(logoDir + Path.DirectorySeparatorChar + icao + ".png");
       } catch {
         return null;
       }

@@ -776,7 +776,7 @@ namespace galvovia
 			bool ok = false;
 
 			int len = 125;
-			msg = "Calvavik FDR: " + msg;
+			msg = Common.vaAgent + ": " + msg;
 
 			if (IsOpen)
 			{

@@ -32,8 +32,8 @@ namespace galvovia {
             user = User;
             pass = Pass;
             if (Url != "") {
-                php=Url+"/agent3.php";
-                resDir = Url + "/agent/";
+                php = Url + "/" + Common.ReportScriptName;
+                resDir = Url + "/" + Common.resDir + "/";
                 Connect();
             } else {
                 Succeeded = false;
@@ -138,13 +138,13 @@ namespace galvovia {
                             if (major > Common.AssemblyVersion.Major || major == Common.AssemblyVersion.Major && (minor > Common.AssemblyVersion.Minor ||
                                 minor == Common.AssemblyVersion.Minor && build > Common.AssemblyVersion.Build)) updApp(v,newApp);
                         } //check new app version
-                        else if (s == "[logo]") cur = "logo"; //change current dir ...
-                        else if (s == "[sound]") cur = "sound";
+                        else if (s == "[logo]") cur = Common.logoDir; //change current dir ...
+                        else if (s == "[sound]") cur = Common.soundDir;
                         else {
                             if (!IsInside(cur, s)) continue;
                             isDiff = false;
                             if (!File.Exists(cur + Path.DirectorySeparatorChar + s)) isDiff = true;
-                            else if (cur == "logo")
+                            else if (cur == Common.logoDir)
                                 try {
                                     dreq = (HttpWebRequest)WebRequest.Create(resDir + cur + "/" + s);
                                     dresp = (HttpWebResponse)dreq.GetResponse();
