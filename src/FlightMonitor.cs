@@ -646,11 +646,9 @@ namespace galvovia
 			fs.FSUIPC_Get(ref tWind, ref S16);
 			w += S16.ToString("00:");
 			fs.FSUIPC_Get(ref tWindDir, ref S16);
-			// The wind direction is written back into the tWindDir field itself, overwriting its
-			// stored value.
-			tWindDir = (int)(S16 * kMagVar);
-			tWindDir = (tWindDir + 360) % 360;
-			w += tWindDir.ToString("000:");
+			a = (int)(S16 * kMagVar);
+			a = (a + 360) % 360;
+			w += a.ToString("000:");
 			fs.FSUIPC_Get(ref tVis, ref S16);
 			d = S16 / 100.0;
 			w += d.ToString("00.00", Common.culture);
